@@ -10,7 +10,7 @@ namespace SetVersion
     {
       string fileName, versionNumber;
 
-      if (!ArgumentsAreValid(args, out fileName, out versionNumber)) { return; }
+      if (!ArgumentsAreValid(args, out fileName, out versionNumber)) { Environment.ExitCode = 1; return; }
 
       try
       {
@@ -27,6 +27,7 @@ namespace SetVersion
         File.WriteAllText(fileName, newFile.ToString());
       } catch(Exception ex) {
         Console.WriteLine("Unable to set version.\n" + ex.Message);
+        Environment.ExitCode = 1;
       }
     }
 
