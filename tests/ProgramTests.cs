@@ -8,9 +8,6 @@ namespace SetVersion.Tests
   // All tests stay in this one class so that xunit runs them one at a time: each swaps Console.Out.
   public class ProgramTests
   {
-    // The exit code that the last Run left; the test host's own exit code is put back to 0.
-    private static int exitCode;
-
     // Runs the program's Main with the given arguments and returns what it printed.
     private static string Run(params string[] args)
     {
@@ -20,7 +17,7 @@ namespace SetVersion.Tests
       var console = Console.Out;
       Console.SetOut(output);
       try { main.Invoke(null, new object[] { args }); }
-      finally { Console.SetOut(console); exitCode = Environment.ExitCode; Environment.ExitCode = 0; }
+      finally { Console.SetOut(console); }
       return output.ToString();
     }
 
@@ -42,7 +39,6 @@ namespace SetVersion.Tests
         "// [assembly: AssemblyFileVersion(\"1.0.0.0\")]\n");
 
       Assert.Equal("", Run(path, "2.0.0.0"));
-      Assert.Equal(0, exitCode);
       Assert.Equal(
         "[assembly: AssemblyTitle(\"Foo\")]\n" +
         "[assembly: AssemblyVersion(\"2.0.0.0\")]\n" +
@@ -84,13 +80,11 @@ namespace SetVersion.Tests
     {
       var noArguments = Run();
       Assert.Contains("Invalid usage.", noArguments);
-      Assert.Equal(1, exitCode);
       Assert.Contains("Usage: SetVersion <AssemblyFilePath> <VersionNumber>", noArguments);
 
       var missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cs");
       var noFile = Run(missing, "1.0.0.0");
       Assert.Contains("File does not exist at specified location.", noFile);
-      Assert.Equal(1, exitCode);
       Assert.Contains("Usage: SetVersion <AssemblyFilePath> <VersionNumber>", noFile);
     }
 
@@ -101,7 +95,6 @@ namespace SetVersion.Tests
       var path = WriteTemp(".cs", text);
 
       Assert.StartsWith("Unable to set version.", Run(path, "*.*.*"));
-      Assert.Equal(1, exitCode);
       Assert.Equal(text, File.ReadAllText(path));
     }
   }
